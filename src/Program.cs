@@ -161,7 +161,7 @@ namespace TestSBSDK
 			// before use.
 			DateTime from = DateTime.Now.AddDays(-1);
 			DateTime to = DateTime.Now.AddDays(-1);
-			string Outfile = AppDomain.CurrentDomain.BaseDirectory + "\\" + IP.Remove(0, IP.LastIndexOf('.') + 1) + ".csv";
+			string Outfile = null;
 			bool bCleardb = false;
 
 			if (args.Length > 0)
@@ -198,8 +198,6 @@ namespace TestSBSDK
 						args[i].StartsWith("/h")
 						)
 					{
-						// Printing help does not stop the program; it still connects and runs the
-						// report or clear with the remaining options.
 						var exe = Path.Combine("", Process.GetCurrentProcess().ProcessName + ".exe");
 						Console.WriteLine("Usage: " + exe + " [cleardb] [option1=value1 [option2=value2] ... ]");
 						Console.WriteLine("Options: ");
@@ -214,9 +212,13 @@ namespace TestSBSDK
 						Console.WriteLine("outfile: output file name");
 						Console.WriteLine(" ");
 						Console.WriteLine("Type " + exe + " help or " + exe + " ? to show this message.");
+						return;
 					}
 				}
 			}
+
+			if (Outfile == null)
+				Outfile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, IP.Remove(0, IP.LastIndexOf('.') + 1) + ".csv");
 
 			StatisticsBoxSDK.Device device = StatisticsBoxSDK.Device.CreateFromHost(IP);
 			device.Connect(Login, Password);

@@ -79,5 +79,23 @@ namespace TestSBSDK.Tests
 			Assert.Equal("wrong login or password", e.InnerException.Message);
 			Assert.False(File.Exists(outfile));
 		}
+
+		[Fact]
+		public void HelpPrintsTheUsageAndReturnsWithNoCounterRunning()
+		{
+			var output = new StringWriter();
+			Console.SetOut(output);
+			RunTool("help", "ip=127.0.0.5");
+			Assert.StartsWith("Usage: ", output.ToString());
+		}
+
+		[Fact]
+		public void ExportWithoutOutfileWritesTheFileNamedAfterTheIpInTheProgramsFolder()
+		{
+			StartCounter("127.0.0.6");
+			string outfile = NewOutfile("6.csv");
+			RunTool("ip=127.0.0.6");
+			Assert.Equal(Header, File.ReadAllLines(outfile)[0]);
+		}
 	}
 }
