@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Diagnostics;
+using System.Globalization;
 using StatisticsBoxSDK;
 
 namespace TestSBSDK
@@ -222,11 +223,11 @@ namespace TestSBSDK
 
 			StatisticsBoxSDK.Device device = StatisticsBoxSDK.Device.CreateFromHost(IP);
 			device.Connect(Login, Password);
-			// Convert.ToDateTime parses with the current culture, so whether "01/01/2017" or
-			// "dd.mm.yyyy" is accepted as day-first depends on the machine's regional settings; a
-			// malformed value throws here, after the device connection is already made.
-			from = Convert.ToDateTime(DateFrom + " " + TimeFrom);
-			to = Convert.ToDateTime(DateTo + " " + TimeTo);
+			// Dates are read day-first, as the usage gives them, whatever the machine's regional
+			// settings; a malformed value throws here, after the device connection is already made.
+			string[] formats = { "d.M.yyyy H:mm:ss.FF", "d/M/yyyy H:mm:ss.FF" };
+			from = DateTime.ParseExact(DateFrom + " " + TimeFrom, formats, CultureInfo.InvariantCulture, DateTimeStyles.None);
+			to = DateTime.ParseExact(DateTo + " " + TimeTo, formats, CultureInfo.InvariantCulture, DateTimeStyles.None);
 
 			// With cleardb the counts for the range are removed and no CSV file is written.
 			if (bCleardb)

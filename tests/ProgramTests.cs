@@ -11,7 +11,7 @@ namespace TestSBSDK.Tests
 {
 	/// <summary>
 	/// Runs the tool's entry point against a counter stand-in started for each test on its own
-	/// loopback address, with dates read day-first.
+	/// loopback address, on a month-first culture that the tool's day-first dates must not follow.
 	/// </summary>
 	public class ProgramTests
 	{
@@ -35,7 +35,7 @@ namespace TestSBSDK.Tests
 
 		static void RunTool(params string[] args)
 		{
-			CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+			CultureInfo.CurrentCulture = new CultureInfo("en-US");
 			Assembly.Load("TestSBSDK").EntryPoint.Invoke(null, new object[] { args });
 		}
 
