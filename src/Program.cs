@@ -16,7 +16,7 @@ namespace TestSBSDK
 		static void DumpObject<T>(T obj)
 		{
 			Console.WriteLine("{0}", obj.GetType().Name);
-			obj.GetType().GetFields().ToList().ForEach(pi => Console.WriteLine("{0}={1}", pi.Name, pi.GetValue(obj).ToString()));
+			obj.GetType().GetFields().ToList().ForEach(field => Console.WriteLine("{0}={1}", field.Name, field.GetValue(obj).ToString()));
 		}
 
 		/// <summary>
