@@ -199,7 +199,7 @@ namespace TestSBSDK
 						args[i].StartsWith("/h")
 						)
 					{
-						var exe = Path.Combine("", Process.GetCurrentProcess().ProcessName + ".exe");
+						var exe = Process.GetCurrentProcess().ProcessName + ".exe";
 						Console.WriteLine("Usage: " + exe + " [cleardb] [option1=value1 [option2=value2] ... ]");
 						Console.WriteLine("Options: ");
 						Console.WriteLine("cleardb: clears data from device database stored for period datefrom..dateto");
